@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RalraRel
+{
+	public partial class App : Application
+	{
+	}
+}
