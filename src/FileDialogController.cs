@@ -1,5 +1,4 @@
 using DialogForWPF;
-using Microsoft.Win32;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;
 using System;
