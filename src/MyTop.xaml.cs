@@ -62,9 +62,10 @@ namespace RalraRel
 
 				Application.Current.MainWindow.Width = SystemParameters.WorkArea.Width;
 				Application.Current.MainWindow.Height = SystemParameters.WorkArea.Height;
-				// Position 0,0 assumes the work area starts at the screen origin.
-				Application.Current.MainWindow.Left = 0;
-				Application.Current.MainWindow.Top = 0;
+				// The work area may start away from the screen origin when the taskbar sits at the
+				// top or left edge.
+				Application.Current.MainWindow.Left = SystemParameters.WorkArea.Left;
+				Application.Current.MainWindow.Top = SystemParameters.WorkArea.Top;
 				// NoResize stops the grip from resizing the filled window; CanResizeWithGrip is
 				// set back on restore.
 				Application.Current.MainWindow.ResizeMode = ResizeMode.NoResize;

@@ -153,6 +153,7 @@ namespace RalraRel
 
             // The bitmap is rebuilt from the untouched source image, so each press replaces the
             // previous frame colour instead of drawing over it.
+            DrawBit.Dispose();
             DrawBit = BitmapImageConvertionBitmap(OpenImg);
             if (waku_count > 0)
             {
@@ -239,10 +240,10 @@ namespace RalraRel
 
         public void drawMojiColor(string str, int x1, int y1, int x2, int y2, string font_name, int font_size, int r, int g, int b)
         {
-            Graphics g2 = Graphics.FromImage(DrawBit);
-            Font font = new Font(font_name, (int)(font_size * fontsize_hosei), GraphicsUnit.Pixel);
-            SolidBrush red = new SolidBrush(System.Drawing.Color.FromArgb(r, g, b));
-            StringFormat stringFormat = new StringFormat();
+            using Graphics g2 = Graphics.FromImage(DrawBit);
+            using Font font = new Font(font_name, (int)(font_size * fontsize_hosei), GraphicsUnit.Pixel);
+            using SolidBrush red = new SolidBrush(System.Drawing.Color.FromArgb(r, g, b));
+            using StringFormat stringFormat = new StringFormat();
             stringFormat.Alignment = StringAlignment.Center;
             stringFormat.LineAlignment = StringAlignment.Center;
             RectangleF rect = new Rectangle(x1, y1, (x2 - x1), (y2 - y1));
@@ -251,10 +252,10 @@ namespace RalraRel
 
         public void drawMirrorMojiColor(string str, int x1, int y1, int x2, int y2, string font_name, int font_size, int r, int g, int b)
         {
-            Graphics g2 = Graphics.FromImage(DrawBit);
-            Font font = new Font(font_name, (int)(font_size * fontsize_hosei), GraphicsUnit.Pixel);
-            SolidBrush red = new SolidBrush(System.Drawing.Color.FromArgb(r, g, b));
-            StringFormat stringFormat = new StringFormat();
+            using Graphics g2 = Graphics.FromImage(DrawBit);
+            using Font font = new Font(font_name, (int)(font_size * fontsize_hosei), GraphicsUnit.Pixel);
+            using SolidBrush red = new SolidBrush(System.Drawing.Color.FromArgb(r, g, b));
+            using StringFormat stringFormat = new StringFormat();
             stringFormat.Alignment = StringAlignment.Far;
             stringFormat.LineAlignment = StringAlignment.Center;
             RectangleF rect = new Rectangle(x1, y1, (x2 - x1), (y2 - y1));
@@ -318,8 +319,9 @@ namespace RalraRel
                 encoder.Frames.Add(BitmapFrame.Create(bitmapImage));
                 encoder.Save(outStream);
                 // Wrapping the decoded bitmap in a new Bitmap copies the pixels, so the result no
-                // longer depends on the stream that closes below.
-                bitmap = new Bitmap(new Bitmap(outStream));
+                // longer depends on the stream that closes below, and the decoded one is disposed.
+                using var decoded = new Bitmap(outStream);
+                bitmap = new Bitmap(decoded);
             }
             return bitmap;
         }
@@ -341,7 +343,7 @@ namespace RalraRel
                     int x = width * t;
                     Rectangle rect = new Rectangle(x, y, width, height);
                     Bitmap bmp = DrawBit.Clone(rect, DrawBit.PixelFormat);
-                    Bitmap yohaku = new Bitmap(HEIGHT, WIDTH);
+                    Bitmap yohaku;
 
                     // Top-row tiles get a 40 pixel grey strip below them. The first three columns
                     // also get a 30 pixel strip on the right, and the rightmost column gets none.
@@ -378,6 +380,8 @@ namespace RalraRel
                     string tmp = "tmp_sheet_" + t.ToString() + "_" + i.ToString() + ".png";
                     yohaku.Save(tmp);
                     prints_list.Add(tmp);
+                    bmp.Dispose();
+                    yohaku.Dispose();
 
                 }
             }
@@ -389,10 +393,10 @@ namespace RalraRel
         /// </summary>
         private void drawYohaku(Bitmap bmp, int x, int y, int width, int height)
         {
-            SolidBrush brush = new SolidBrush(System.Drawing.Color.FromArgb(150, 150, 150));
-            Graphics g = Graphics.FromImage(bmp);
+            using SolidBrush brush = new SolidBrush(System.Drawing.Color.FromArgb(150, 150, 150));
+            using Graphics g = Graphics.FromImage(bmp);
             
-            System.Drawing.Pen p = new System.Drawing.Pen(brush, 5);
+            using System.Drawing.Pen p = new System.Drawing.Pen(brush, 5);
             g.DrawRectangle(p, x, y, width, height);
     
         }
