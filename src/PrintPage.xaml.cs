@@ -242,19 +242,19 @@ namespace RalraRel
         {
             using Graphics g2 = Graphics.FromImage(DrawBit);
             using Font font = new Font(font_name, (int)(font_size * fontsize_hosei), GraphicsUnit.Pixel);
-            using SolidBrush red = new SolidBrush(System.Drawing.Color.FromArgb(r, g, b));
+            using SolidBrush brush = new SolidBrush(System.Drawing.Color.FromArgb(r, g, b));
             using StringFormat stringFormat = new StringFormat();
             stringFormat.Alignment = StringAlignment.Center;
             stringFormat.LineAlignment = StringAlignment.Center;
             RectangleF rect = new Rectangle(x1, y1, (x2 - x1), (y2 - y1));
-            g2.DrawString(str, font, red, rect, stringFormat);
+            g2.DrawString(str, font, brush, rect, stringFormat);
         }
 
         public void drawMirrorMojiColor(string str, int x1, int y1, int x2, int y2, string font_name, int font_size, int r, int g, int b)
         {
             using Graphics g2 = Graphics.FromImage(DrawBit);
             using Font font = new Font(font_name, (int)(font_size * fontsize_hosei), GraphicsUnit.Pixel);
-            using SolidBrush red = new SolidBrush(System.Drawing.Color.FromArgb(r, g, b));
+            using SolidBrush brush = new SolidBrush(System.Drawing.Color.FromArgb(r, g, b));
             using StringFormat stringFormat = new StringFormat();
             stringFormat.Alignment = StringAlignment.Far;
             stringFormat.LineAlignment = StringAlignment.Center;
@@ -265,7 +265,7 @@ namespace RalraRel
             // down. Far alignment becomes left alignment after the rotation.
             g2.TranslateTransform(DrawBit.Width + 12, DrawBit.Height - 38);
             g2.RotateTransform(180);
-            g2.DrawString(str, font, red, rect, stringFormat);
+            g2.DrawString(str, font, brush, rect, stringFormat);
         }
 
         protected unsafe void fillRGB(int x1, int y1, int x2, int y2, int r, int g, int b)
@@ -566,8 +566,8 @@ namespace RalraRel
 
             using (var doc = new PdfDocument())
             {
-                int castY = 10;
-                int castX = 10;
+                int marginY = 10;
+                int marginX = 10;
                 string cur = Directory.GetCurrentDirectory();
                 
                 //PdfPageを生成する
@@ -583,11 +583,11 @@ namespace RalraRel
                         //サイズや場所は自由にとれるんだ、すげーな
                         using (XImage xim = XImage.FromFile(filename))
                         {
-                            XUnit x = MmsToPoints(getWidth(xim.PixelWidth));
-                            XUnit y = MmsToPoints(getHeight(xim.PixelHeight));
-                            XUnit add_x = MmsToPoints(castY);
-                            XUnit add_y =MmsToPoints(castX);
-                            xgs.DrawImage(xim,add_y,add_x, x, y);
+                            XUnit width = MmsToPoints(getWidth(xim.PixelWidth));
+                            XUnit height = MmsToPoints(getHeight(xim.PixelHeight));
+                            XUnit add_y = MmsToPoints(marginY);
+                            XUnit add_x =MmsToPoints(marginX);
+                            xgs.DrawImage(xim,add_x,add_y, width, height);
 
                             if (i == prints_list.Count - 1) break;
                         }
@@ -600,9 +600,9 @@ namespace RalraRel
 
         }
 
-        private XUnit MmsToPoints(int point)
+        private XUnit MmsToPoints(int millimeters)
         {
-            return XUnit.FromMillimeter(point);
+            return XUnit.FromMillimeter(millimeters);
         }
 
 
