@@ -12,20 +12,20 @@ namespace RalraRel
 {
 	public partial class MainWindow : NavigationWindow
 	{
-		public static System.Windows.Media.Color color1 = Colors.White, color2 = Colors.Black;
+		public static Color color1 = Colors.White, color2 = Colors.Black;
 
 		public MainWindow()
 		{
 			InitializeComponent();
-			this.MouseLeftButtonDown += new MouseButtonEventHandler((sender, e) => SafeDragMoveCall(e));
+			this.MouseLeftButtonDown += (sender, e) => SafeDragMoveCall(e);
 			// Binding these navigation commands to an empty handler stops keys or mouse buttons
 			// from leaving the hosted page.
 			CommandBindings.Add(new CommandBinding(NavigationCommands.Refresh, DoNothing));
 			CommandBindings.Add(new CommandBinding(NavigationCommands.BrowseBack, DoNothing));
 			CommandBindings.Add(new CommandBinding(NavigationCommands.BrowseForward, DoNothing));
 
-			color1 = (System.Windows.Application.Current.Resources["Brush1"] as SolidColorBrush).Color;
-			color2 = (System.Windows.Application.Current.Resources["Brush2"] as SolidColorBrush).Color;
+			color1 = (Application.Current.Resources["Brush1"] as SolidColorBrush).Color;
+			color2 = (Application.Current.Resources["Brush2"] as SolidColorBrush).Color;
 
 			FileDialogController.ReadData();
 		}
@@ -39,9 +39,9 @@ namespace RalraRel
 			// クリック直後のスレッドではDragMoveが処理しません。少し待たせます。
 			Task.Delay(100).ContinueWith(_ =>
 			{
-				this.Dispatcher.BeginInvoke((Action)(() =>
+				this.Dispatcher.BeginInvoke(() =>
 				{
-					if (System.Windows.Input.Mouse.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
+					if (Mouse.LeftButton == MouseButtonState.Pressed)
 					{
 						DragMove();
 						// DragMove swallows the button release, so a synthetic MouseLeftButtonUp
@@ -50,7 +50,7 @@ namespace RalraRel
 						newEvent.RoutedEvent = MouseLeftButtonUpEvent;
 						RaiseEvent(newEvent);
 					}
-				}));
+				});
 			});
 		}
 

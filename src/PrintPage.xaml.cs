@@ -102,8 +102,7 @@ namespace RalraRel
         private Color createColor(int r, int g, int b)
         {
             Color c1 = new Color();
-            int[] color = { r, g, b };
-            c1.Set = color;
+            c1.Set = new[] { r, g, b };
             return c1;
         }
 
@@ -291,7 +290,7 @@ namespace RalraRel
                     *p++ = (byte)b;
                     *p++ = (byte)g;
                     *p++ = (byte)r;
-                    *p++ = (byte)255;
+                    *p++ = 255;
                 }
             }
             DrawBit.UnlockBits(bitmapData);
@@ -467,9 +466,9 @@ namespace RalraRel
                 CreatePDF(c1.SelectedPaths[0]);
                 deletePrintsList();
 
-                var dialog = new DialogForWPF.MessageDialog(ButtonType.Void, MainWindow.color2, MainWindow.color1, 255)
+                var dialog = new MessageDialog(ButtonType.Void, MainWindow.color2, MainWindow.color1, 255)
                 {
-                    OwnerWindow = System.Windows.Application.Current.MainWindow,
+                    OwnerWindow = Application.Current.MainWindow,
                     WindowTitle = "通知",
                     ContentText = "保存されました",
                     Relative = true,
@@ -536,7 +535,6 @@ namespace RalraRel
 
             string cur = Directory.GetCurrentDirectory();
             string filename = cur + "\\" + (prints_list[0]);
-            bool hasMore = true;
 
 
             // イメージを指定サイズで印刷
@@ -550,11 +548,7 @@ namespace RalraRel
             // Removing the printed tile is what moves the next call on to the next file.
             prints_list.RemoveAt(0);
 
-            if (prints_list.Count == 0)
-            {
-                hasMore = false;
-            }
-            e.HasMorePages = hasMore;
+            e.HasMorePages = prints_list.Count > 0;
         }
 
         /// <summary>
